@@ -76,7 +76,7 @@ namespace SDKCOMServerLib
             string file = Environment.GetEnvironmentVariable("PDISDK_MONITORS");
             if (string.IsNullOrEmpty(file))
             {
-                file = Path.Combine(Path.GetDirectoryName(typeof(PDISDKWrapperClass).Assembly.Location), "monitors.txt");
+                file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "monitors.txt");
             }
             m_Monitors = new List<Monitor>();
             m_DriverSelected = false;

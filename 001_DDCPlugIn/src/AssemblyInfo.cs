@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 
@@ -54,3 +55,6 @@ using System.Security.Permissions;
 [assembly: AssemblyDelaySign(false)]
 [assembly: AssemblyKeyFile("SignedKeyPair.snk")]
 [assembly: AssemblyKeyName("")]
+
+// The tests reach the internal SDK wrapper; they are signed with the same key.
+[assembly: InternalsVisibleTo("Tests, PublicKey=0024000004800000940000000602000000240000525341310004000001000100c33a7620518d7745a1e50697101e610d9ef71a69df7c398feeb44755ffeea8f784d1d8b7af28fb9bcbc202796c5bd8d6e54e13a03290f3be3b49afdb57d6dfaf62ee367f991030cb2ed4fbb2ffa65e2d2b3f03e266c18d0d51b7ee5393336acadfd3638348e58ba4be24615b2b7416527043562bab0520b63197cb0c8f105fc1")]

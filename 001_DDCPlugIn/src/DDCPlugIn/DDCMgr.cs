@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 
 
 using DTuneInterface;
@@ -804,5 +807,310 @@ namespace DDCPlugIn
         serialNumber = 3,
         description = 4,
         displayName = 5,
+    }
+
+    /// <summary>
+    /// The DDC plug-in: detects the displays through the SDK and publishes one wrapper a control
+    /// code, which keeps its bindings when the displays are detected again.
+    /// </summary>
+    public class DDCMgr : IPlugin, IDdc, IDdcService
+    {
+        /// <summary>
+        /// The drivers that the SDK may use, in the form it takes.
+        /// </summary>
+        private const string DriverList = @"pdi_nv2.dll, pdi_ati3.dll, pdi_intel.dll, vista.dll null.dll";
+
+        private static readonly Dictionary<EDID_INFO, SdkWrapper.EDID_ITEM> EdidItems = new Dictionary<EDID_INFO, SdkWrapper.EDID_ITEM>
+        {
+            { EDID_INFO.manufacturer, SdkWrapper.EDID_ITEM.MANUFACTURER_ID },
+            { EDID_INFO.pnpId, SdkWrapper.EDID_ITEM.PNP_ID },
+            { EDID_INFO.serialNumber, SdkWrapper.EDID_ITEM.SERIAL_NUMBER },
+            { EDID_INFO.description, SdkWrapper.EDID_ITEM.DISPLAY_DESCRIPTION },
+            { EDID_INFO.displayName, SdkWrapper.EDID_ITEM.DISPLAY_NAME },
+        };
+
+        private readonly pdiStringBase m_EnumProgressMsg = new pdiStringBase();
+        private readonly SortedDictionary<int, VCPWraper> m_Wrapers = new SortedDictionary<int, VCPWraper>();
+        /// <summary>
+        /// The callbacks of the asynchronous reads not yet answered, by display and code.
+        /// </summary>
+        private readonly Dictionary<long, WorkResultDelegate> m_PendingReads = new Dictionary<long, WorkResultDelegate>();
+        private bool m_Enumerated;
+
+        public string Name
+        {
+            get
+            {
+                return PluginNames.DDC.ToString();
+            }
+        }
+
+        public List<DdcInfo> DdcInfos { get; private set; } = new List<DdcInfo>();
+
+        public ICollection<VCPWraper> Wrapers
+        {
+            get
+            {
+                return m_Wrapers.Values;
+            }
+        }
+
+        /// <summary>
+        /// Detects the displays on the calling thread and publishes their controls. Without a
+        /// supported driver no display is found.
+        /// </summary>
+        public void Start()
+        {
+            List<DdcInfo> ddcInfos = new List<DdcInfo>();
+            LockDDC();
+            try
+            {
+                UpdateEnumProgress(0, "Starting the display SDK");
+                string driverPath = AppDomain.CurrentDomain.BaseDirectory;
+                string manId = string.Empty;
+                SdkWrapper.Initialize(ref driverPath, ref manId);
+                SdkWrapper.WrSelectDriver(DriverList);
+                UpdateEnumProgress(10, "Detecting displays");
+                if (m_Enumerated)
+                {
+                    SdkWrapper.WrReEnum();
+                }
+                else
+                {
+                    SdkWrapper.WrEnum();
+                }
+                m_Enumerated = true;
+                uint attached = 0;
+                SdkWrapper.WrGetAttachedMonitorsIndices(ref attached);
+                for (int id = 0; id < 32; id++)
+                {
+                    if ((attached & (1u << id)) != 0)
+                    {
+                        UpdateEnumProgress(50, string.Format("Reading display {0}", id));
+                        ddcInfos.Add(ReadDisplay(id));
+                    }
+                }
+                UpdateEnumProgress(100, string.Format("{0} display(s) found", ddcInfos.Count));
+            }
+            catch (NoSupportedDriversFoundException ex)
+            {
+                pdiLog.Add(ex);
+                UpdateEnumProgress(100, "No supported display driver was found");
+            }
+            finally
+            {
+                UnLockDDC();
+            }
+            InitDdcData(ddcInfos);
+        }
+
+        private static DdcInfo ReadDisplay(int id)
+        {
+            DdcInfo info = new DdcInfo();
+            info.DispId = (uint)id;
+            foreach (KeyValuePair<EDID_INFO, SdkWrapper.EDID_ITEM> item in EdidItems)
+            {
+                SdkWrapper.WrEDIDGetInfo(id, (int)item.Value, out info.EdidInfo[(int)item.Key]);
+            }
+            SdkWrapper.WrEDID(id, out info.Edid);
+            SdkWrapper.WrCapsGetString(id, out info.Caps);
+            return info;
+        }
+
+        public void Stop()
+        {
+            SdkWrapper.Release();
+        }
+
+        public IPdiData GetData(string name)
+        {
+            if (name == "EnumProgressMsg")
+            {
+                return m_EnumProgressMsg;
+            }
+            int code;
+            VCPWraper wraper = null;
+            if (int.TryParse(name, NumberStyles.HexNumber, null, out code))
+            {
+                m_Wrapers.TryGetValue(code, out wraper);
+            }
+            return wraper;
+        }
+
+        public IPdiCommand GetCommand(string name)
+        {
+            return null;
+        }
+
+        public void LockDDC()
+        {
+            SdkWrapper.WrSynLock();
+        }
+
+        public void UnLockDDC()
+        {
+            SdkWrapper.WrSynUnLock();
+        }
+
+        public void UpdateEnumProgress(int progress, string description)
+        {
+            pdiLog.Info("[{0}%] {1}", progress, description);
+            m_EnumProgressMsg.Value = description;
+        }
+
+        /// <summary>
+        /// Makes a VCP for each code of each display and points each code's wrapper at the first
+        /// display's VCP, or at null where that display has none.
+        /// </summary>
+        public void InitDdcData(List<DdcInfo> ddcInfos)
+        {
+            DdcInfos = ddcInfos;
+            Dictionary<int, VCP> firstDisplay = null;
+            foreach (DdcInfo info in ddcInfos)
+            {
+                Dictionary<int, VCP> vcps = new Dictionary<int, VCP>();
+                foreach (KeyValuePair<int, List<int>> code in ParseVcpList(info.Caps))
+                {
+                    VCP vcp = (code.Value == null) ? new VCP(code.Key, info.DispId, this) : new VCP(code.Key, info.DispId, code.Value, this);
+                    vcp.Update();
+                    vcps[code.Key] = vcp;
+                    if (!m_Wrapers.ContainsKey(code.Key))
+                    {
+                        m_Wrapers[code.Key] = new VCPWraper(code.Key);
+                    }
+                }
+                firstDisplay = firstDisplay ?? vcps;
+            }
+            foreach (VCPWraper wraper in m_Wrapers.Values)
+            {
+                VCP vcp = null;
+                if (firstDisplay != null)
+                {
+                    firstDisplay.TryGetValue(wraper.CMD, out vcp);
+                }
+                wraper.VcpSource = vcp;
+            }
+        }
+
+        /// <summary>
+        /// The codes of the vcp(...) list of a capabilities string, each with the value list that
+        /// follows it, as in 14(01 05 08), or null where none does.
+        /// </summary>
+        private static Dictionary<int, List<int>> ParseVcpList(string caps)
+        {
+            Dictionary<int, List<int>> codes = new Dictionary<int, List<int>>();
+            string text = (caps ?? string.Empty).ToUpperInvariant();
+            int at = text.IndexOf("VCP(");
+            int last = -1;
+            List<int> values = null;
+            for (int i = at + 4; at >= 0 && i < text.Length; i++)
+            {
+                char c = text[i];
+                if (c == '(' && last >= 0)
+                {
+                    codes[last] = values = new List<int>();
+                }
+                else if (c == ')')
+                {
+                    if (values == null)
+                    {
+                        break;
+                    }
+                    values = null;
+                }
+                else if (Uri.IsHexDigit(c) && i + 1 < text.Length)
+                {
+                    int n = Convert.ToInt32(text.Substring(i++, 2), 16);
+                    if (values != null)
+                    {
+                        values.Add(n);
+                    }
+                    else
+                    {
+                        codes[last = n] = null;
+                    }
+                }
+            }
+            return codes;
+        }
+
+        public void SendVCPCommand(uint dispId, int cmd, short value)
+        {
+            SdkWrapper.WrDDCSendVCPCommandRtn((int)dispId, cmd, value);
+        }
+
+        public bool GetDdcRange(uint dispId, int cmd, ref int min, ref int max, ref int current)
+        {
+            return SdkWrapper.WrDDCGetRangeRtn((int)dispId, cmd, ref min, ref max, ref current) == 1;
+        }
+
+        /// <summary>
+        /// Keeps the callback as the pending read of that display and code, and reads on a worker
+        /// thread; the result comes through UpdateVCP, a failed read as a failed result.
+        /// </summary>
+        public void GetDdcRangeAsync(uint dispId, int cmd, WorkResultDelegate callback)
+        {
+            lock (m_PendingReads)
+            {
+                WorkResultDelegate pending;
+                m_PendingReads.TryGetValue(PendingKey((int)dispId, cmd), out pending);
+                m_PendingReads[PendingKey((int)dispId, cmd)] = pending + callback;
+            }
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                try
+                {
+                    int min = 0;
+                    int max = 0;
+                    int current = 0;
+                    if (GetDdcRange(dispId, cmd, ref min, ref max, ref current))
+                    {
+                        UpdateVCP((int)dispId, cmd, min, max, current);
+                    }
+                    else
+                    {
+                        TakePendingRead((int)dispId, cmd)?.Invoke(cmd, new WorkItemResult(false));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    pdiLog.Add(ex);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Bounds current into min..max and completes the pending read of that display and code;
+        /// false when none is pending.
+        /// </summary>
+        public bool UpdateVCP(int dispid, int cmd, int min, int max, int current)
+        {
+            WorkResultDelegate pending = TakePendingRead(dispid, cmd);
+            if (pending == null)
+            {
+                return false;
+            }
+            current = Math.Max(min, Math.Min(max, current));
+            pending(cmd, new GetDdcRangeResult((uint)dispid, cmd, min, max, current));
+            return true;
+        }
+
+        private WorkResultDelegate TakePendingRead(int dispid, int cmd)
+        {
+            lock (m_PendingReads)
+            {
+                WorkResultDelegate pending;
+                if (m_PendingReads.TryGetValue(PendingKey(dispid, cmd), out pending))
+                {
+                    m_PendingReads.Remove(PendingKey(dispid, cmd));
+                }
+                return pending;
+            }
+        }
+
+        private static long PendingKey(int dispid, int cmd)
+        {
+            return ((long)dispid << 32) | (uint)cmd;
+        }
     }
 }

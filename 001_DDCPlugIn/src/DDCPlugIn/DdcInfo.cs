@@ -8,5 +8,12 @@ namespace DDCPlugIn
     [Serializable]
     public class DdcInfo
     {
+        public uint DispId;
+        /// <summary>
+        /// The EDID text items, each in the slot of its EDID_INFO.
+        /// </summary>
+        public string[] EdidInfo = new string[6];
+        public byte[] Edid;
+        public string Caps;
     }
 }
