@@ -16,7 +16,7 @@ namespace Host
         public static List<IPlugin> StartPlugins()
         {
             DDCMgr ddc = new DDCMgr();
-            List<IPlugin> plugins = new List<IPlugin> { ddc };
+            List<IPlugin> plugins = new List<IPlugin> { ddc, new DisplayModeManager(ddc), new SCP(ddc) };
             foreach (IPlugin plugin in plugins)
             {
                 VMProvider.Instance.Register(plugin);

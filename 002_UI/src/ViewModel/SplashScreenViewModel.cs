@@ -5,7 +5,8 @@ using System.ComponentModel;
 namespace UI.ViewModel
 {
     /// <summary>
-    /// Splash screen view model. Re-raises InitMessage whenever the DDC progress message changes.
+    /// Splash screen view model. InitMessage shows the DDC progress message, and the resource
+    /// string before there is one; it is re-raised whenever the progress message changes.
     /// </summary>
     internal class SplashScreenViewModel : RalralorViewModelBase
     {
@@ -30,6 +31,10 @@ namespace UI.ViewModel
         {
             get
             {
+                if (_initDdcProgressMsg != null && !string.IsNullOrEmpty(_initDdcProgressMsg.Value))
+                {
+                    return _initDdcProgressMsg.Value;
+                }
                 return Properties.Resources.InitString;
             }
         }
