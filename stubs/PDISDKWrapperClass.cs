@@ -47,6 +47,8 @@ namespace SDKCOMServerLib
         void WrGetDisplayGamut(object dispId, ref object buffer, ref object size);
         void WrSetDisplayGamut(object dispId, ref object buffer, ref object size);
         void WrGetDisplayReGammaCoefficients(object dispId, ref object buffer, ref object size);
+        void WrSetDisplayReGammaCoefficients(object dispId, ref object buffer, ref object size);
+        void WrGetDisplayReGamma(object dispId, ref object buffer, ref object size);
         void WrSetDisplayReGamma(object dispId, ref object buffer, ref object size);
         void WrGetEyefinityConfig(object dispId, ref object buffer, ref object size);
     }
@@ -382,6 +384,16 @@ namespace SDKCOMServerLib
         public void WrGetDisplayReGammaCoefficients(object dispId, ref object buffer, ref object size)
         {
             GetBuffer(dispId, "regammacoefficients", ref buffer, ref size);
+        }
+
+        public void WrSetDisplayReGammaCoefficients(object dispId, ref object buffer, ref object size)
+        {
+            SetBuffer(dispId, "regammacoefficients", ref buffer);
+        }
+
+        public void WrGetDisplayReGamma(object dispId, ref object buffer, ref object size)
+        {
+            GetBuffer(dispId, "regamma", ref buffer, ref size);
         }
 
         public void WrSetDisplayReGamma(object dispId, ref object buffer, ref object size)

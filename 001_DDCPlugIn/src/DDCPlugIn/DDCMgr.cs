@@ -732,13 +732,11 @@ namespace DDCPlugIn
                 object obj2 = buffer;
                 int bufferSize = buffer.GetLength(0);
                 object obj3 = bufferSize;
-                // This sends the buffer through WrSetDisplayGamut, and errors are logged under
-                // that name.
-                sdk2.WrSetDisplayGamut(obj1, ref obj2, ref obj3);
+                sdk2.WrSetDisplayReGammaCoefficients(obj1, ref obj2, ref obj3);
             }
             catch (Exception ex)
             {
-                ReportError("WrSetDisplayGamut", ex);
+                ReportError("WrSetDisplayReGammaCoefficients", ex);
             }
         }
 
@@ -767,9 +765,8 @@ namespace DDCPlugIn
                 object obj2 = buffer;
                 int bufferSize = buffer.GetLength(0);
                 object obj3 = bufferSize;
-                // This calls WrSetDisplayReGamma and does not copy back any result, so the
-                // caller's buffer is left as it was.
-                sdk2.WrSetDisplayReGamma(obj1, ref obj2, ref obj3);
+                sdk2.WrGetDisplayReGamma(obj1, ref obj2, ref obj3);
+                buffer = obj2 as byte[];
             }
             catch (Exception ex)
             {
