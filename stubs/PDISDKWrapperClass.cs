@@ -136,11 +136,11 @@ namespace SDKCOMServerLib
         }
 
         /// <summary>
-        /// The list names drivers apart by commas or spaces; it throws when none is the machine's.
+        /// The list names drivers apart by commas; it throws when none is the machine's.
         /// </summary>
         public void WrSelectDriver(ref object driverList)
         {
-            string[] names = ((string)driverList).Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] names = ((string)driverList).Split(',').Select(n => n.Trim()).ToArray();
             m_DriverSelected = names.Contains(m_MachineDriver, StringComparer.OrdinalIgnoreCase);
             if (!m_DriverSelected)
             {

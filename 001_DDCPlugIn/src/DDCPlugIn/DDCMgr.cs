@@ -191,7 +191,7 @@ namespace DDCPlugIn
             try
             {
                 // The driver list is passed as a single string in the form the SDK takes.
-                string sDriverName = @"pdi_nv2.dll, pdi_ati3.dll, pdi_intel.dll, vista.dll null.dll, Clear_Cache";
+                string sDriverName = @"pdi_nv2.dll, pdi_ati3.dll, pdi_intel.dll, vista.dll, null.dll, Clear_Cache";
                 object obj1 = sDriverName;
                 sdk.WrSelectDriver(ref obj1);
             }
@@ -523,9 +523,9 @@ namespace DDCPlugIn
                 object obj5 = buff.GetLength(0);
 
                 sdk.WrDDCSendVCPCommandRtn(obj1, obj2, obj3, ref obj4, ref obj5);
-                // This check reads the local frame, which the call cannot replace, so it passes
-                // whenever no exception is thrown and the command fits the byte. The result is 1
-                // when it passes and 0 otherwise.
+                // The check reads the frame that the call hands back. The result is 1 when it
+                // passes and 0 otherwise.
+                buff = obj4 as Byte[];
                 if ((buff.GetLength(0) > 4) &&
                     (buff[0] == 0x6E) &&
                     ( buff[4] == (Byte)command)
@@ -815,7 +815,7 @@ namespace DDCPlugIn
         /// <summary>
         /// The drivers that the SDK may use, in the form it takes.
         /// </summary>
-        private const string DriverList = @"pdi_nv2.dll, pdi_ati3.dll, pdi_intel.dll, vista.dll null.dll";
+        private const string DriverList = @"pdi_nv2.dll, pdi_ati3.dll, pdi_intel.dll, vista.dll, null.dll";
 
         private static readonly Dictionary<EDID_INFO, SdkWrapper.EDID_ITEM> EdidItems = new Dictionary<EDID_INFO, SdkWrapper.EDID_ITEM>
         {

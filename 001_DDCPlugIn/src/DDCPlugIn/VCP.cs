@@ -341,8 +341,7 @@ namespace DDCPlugIn
         }
 
         /// <summary>
-        /// The result is never set to true, so callers always see false even after a successful
-        /// send.
+        /// The result is true once a valid value has been stored and sent.
         /// </summary>
         protected override bool SetValue(int value)
         {
@@ -357,6 +356,7 @@ namespace DDCPlugIn
                     if (UpdateValue(value))
                     {
                         SendVcpComand(value);
+                        bRet = true;
                     }
 
                     // After code 0x04 the stored value goes back to 0 once it has been sent, so
