@@ -60,8 +60,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "Clean";
-                ReportError(fname, ex);
+                ReportError("Clean", ex);
             }
             try
             {
@@ -69,8 +68,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "Release COM reference";
-                ReportError(fname, ex);
+                ReportError("Release COM reference", ex);
             }
             sdk = null;
         }
@@ -95,8 +93,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "Initialize";
-                ReportError(fname, ex);
+                ReportError("Initialize", ex);
             }
         }
 
@@ -112,8 +109,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrLogEnableWrap";
-                ReportError(fname, ex);
+                ReportError("WrLogEnableWrap", ex);
             }
         }
 
@@ -127,8 +123,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrSynLock";
-                ReportError(fname, ex);
+                ReportError("WrSynLock", ex);
             }
             return lRet;
         }
@@ -141,8 +136,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrSynUnLock";
-                ReportError(fname, ex);
+                ReportError("WrSynUnLock", ex);
             }
         }
 
@@ -154,8 +148,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrEnum";
-                ReportError(fname, ex);
+                ReportError("WrEnum", ex);
             }
         }
         public static void WrSelectDriver(string sDriverName)
@@ -181,8 +174,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrReEnum";
-                ReportError(fname, ex);
+                ReportError("WrReEnum", ex);
             }
         }
 
@@ -197,8 +189,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrForceEnum";
-                ReportError(fname, ex);
+                ReportError("WrForceEnum", ex);
             }
         }
 
@@ -212,8 +203,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrGetAttachedMonitorsIndices";
-                ReportError(fname, ex);
+                ReportError("WrGetAttachedMonitorsIndices", ex);
             }
         }
 
@@ -242,8 +232,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrEDID";
-                ReportError(fname, ex);
+                ReportError("WrEDID", ex);
             }
 
             return bRet;
@@ -298,8 +287,7 @@ namespace DDCPlugIn
 
             catch (Exception ex)
             {
-                string fname = "WrEDIDGetInfo";
-                ReportError(fname, ex);
+                ReportError("WrEDIDGetInfo", ex);
             }
 
             return bRet;
@@ -318,16 +306,15 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrCapsGetSize";
-                ReportError(fname, ex);
+                ReportError("WrCapsGetSize", ex);
             }
             return lRet;
         }
 
-        public static bool WrCapsGetString(int DisplayId, out string CapStirng)
+        public static bool WrCapsGetString(int DisplayId, out string CapString)
         {
             bool bRet = false;
-            CapStirng = null;
+            CapString = null;
             try
             {
                 int bufferSize = 4096;
@@ -339,7 +326,7 @@ namespace DDCPlugIn
 
                 if (obj2.GetType() == typeof(string))
                 {
-                    CapStirng = (string)obj2;
+                    CapString = (string)obj2;
                     bRet = true;
                 }
                 else if (obj2.GetType() == typeof(byte[]))
@@ -356,15 +343,14 @@ namespace DDCPlugIn
                         }
                         data[i++] = (char)ch;
                     }
-                    CapStirng = new string(data, 0, i);
+                    CapString = new string(data, 0, i);
                     bRet = true;
                 }
             }
 
             catch (Exception ex)
             {
-                string fname = "WrCapsGetString";
-                ReportError(fname, ex);
+                ReportError("WrCapsGetString", ex);
             }
 
             return bRet;
@@ -378,8 +364,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrCreatePowerConsumptionRegistryTable";
-                ReportError(fname, ex);
+                ReportError("WrCreatePowerConsumptionRegistryTable", ex);
             }
         }
 
@@ -393,8 +378,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrSetPowerConsumptionDisplays";
-                ReportError(fname, ex);
+                ReportError("WrSetPowerConsumptionDisplays", ex);
             }
         }
 
@@ -408,8 +392,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrGetPowerConsumptionDisplays";
-                ReportError(fname, ex);
+                ReportError("WrGetPowerConsumptionDisplays", ex);
             }
             // If the call fails, obj1 still holds its initial 0, so 0 is returned.
             return (int)obj1;
@@ -433,8 +416,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrGetPowerConsumptionTablePointer";
-                ReportError(fname, ex);
+                ReportError("WrGetPowerConsumptionTablePointer", ex);
             }
         }
 
@@ -453,8 +435,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrSetPowerConsumptionTablePointer";
-                ReportError(fname, ex);
+                ReportError("WrSetPowerConsumptionTablePointer", ex);
             }
             return lRet;
         }
@@ -473,8 +454,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrSetPowerConsumptionTableData";
-                ReportError(fname, ex);
+                ReportError("WrSetPowerConsumptionTableData", ex);
             }
 
             return lRet;
@@ -496,8 +476,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrGetPowerConsumptionTableData";
-                ReportError(fname, ex);
+                ReportError("WrGetPowerConsumptionTableData", ex);
             }
 
             return lRet;
@@ -536,8 +515,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrDDCSendVCPCommandRtn";
-                ReportError(fname, ex);
+                ReportError("WrDDCSendVCPCommandRtn", ex);
             }
 
             return bRet;
@@ -552,26 +530,25 @@ namespace DDCPlugIn
                 object obj2 = command;
                 object objMin = min;
                 object objMax = max;
-                object objCurrnet = current;
+                object objCurrent = current;
 
                 Int32 sequence = 5;
                 Byte[] request = new byte[] { 0x6e, 0x51, 0x82, 0x01, 0x00 };
                 // Byte 4 of the request carries the code.
                 request[4] = (Byte)command;//set command
 
-                Int32 respondSize = request.GetLength(0);
                 Int32 buffersize = 50;
                
 
                 object data = request;
-                object requestSize = respondSize;
+                object requestSize = request.GetLength(0);
                 object respond = null;
                 object obj6 = buffersize;
-                sdk.WrDDCGetRangeRtn(obj1, obj2, ref objMin, ref objMax, ref objCurrnet, sequence, ref data, ref requestSize, ref respond, ref obj6);
+                sdk.WrDDCGetRangeRtn(obj1, obj2, ref objMin, ref objMax, ref objCurrent, sequence, ref data, ref requestSize, ref respond, ref obj6);
 
                 min = (int)objMin;
                 max = (int)objMax;
-                current = (int)objCurrnet;
+                current = (int)objCurrent;
 
                 // The returned reply is accepted when its first byte matches and byte 4 echoes the
                 // code. Otherwise the raw bytes are logged in decimal.
@@ -598,8 +575,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrDDCGetRangeRtn";
-                ReportError(fname, ex);
+                ReportError("WrDDCGetRangeRtn", ex);
             }
 
             return bRet;
@@ -616,13 +592,12 @@ namespace DDCPlugIn
                 sdk.WrCapsIsCapSupported(obj1, obj2, ref code);
                 // The SDK's result is unboxed as UInt32; a different boxed type throws and is
                 // logged, and the method reports not supported.
-                lRet = ((UInt32)code == 0 ? false : true);
+                lRet = (UInt32)code != 0;
 
             }
             catch (Exception ex)
             {
-                string fname = "WrCapsIsCapSupported";
-                ReportError(fname, ex);
+                ReportError("WrCapsIsCapSupported", ex);
             }
             return lRet;
         }
@@ -638,8 +613,7 @@ namespace DDCPlugIn
             }
             catch (Exception ex)
             {
-                string fname = "WrCapsSetString";
-                ReportError(fname, ex);
+                ReportError("WrCapsSetString", ex);
             }
         }
 
