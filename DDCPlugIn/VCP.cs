@@ -127,14 +127,14 @@ namespace DDCPlugIn
         /// The min argument is never stored; GetMin always reports 0 for ranges. For discrete items
         /// the call is a no-op.
         /// </summary>
-        public void SetRange(int min, int max, bool bRasieEvent)
+        public void SetRange(int min, int max, bool bRaiseEvent)
         {
             try
             {
                 if (!m_isDiscrete)
                 {
                     m_Max = max;
-                    if (bRasieEvent)
+                    if (bRaiseEvent)
                     {
                         NotifyPropertyChanged("Max");
                     }
@@ -155,7 +155,7 @@ namespace DDCPlugIn
             }
         }
 
-        private void SendVcpComand(int value)
+        private void SendVcpCommand(int value)
         {
             if (m_iddc != null)
             {
@@ -248,7 +248,7 @@ namespace DDCPlugIn
                         // meant for another item is ignored.
                         if (res.VCP == m_Cmd && res.DispId == m_DispID)
                         {
-                            UpdateDdcrangeDelegate del = (_min, _max, _current) =>
+                            UpdateDdcRangeDelegate del = (_min, _max, _current) =>
                             {
                                 try
                                 {
@@ -281,7 +281,7 @@ namespace DDCPlugIn
             }
         }
 
-        private delegate void UpdateDdcrangeDelegate(int min, int max, int current);
+        private delegate void UpdateDdcRangeDelegate(int min, int max, int current);
 
         /// <summary>
         /// This always succeeds and always raises change notification, even when the value has not
@@ -317,8 +317,8 @@ namespace DDCPlugIn
             {
                 // For discrete items a value counts as valid when it has a non-empty label. An
                 // unknown value hits a missing key, which is logged and yields an empty string.
-                string hisLable = (string)ValueToLabel(value);
-                if (hisLable.Length > 0)
+                string label = ValueToLabel(value);
+                if (label.Length > 0)
                 {
                     bRet = true;
                 }
@@ -355,7 +355,7 @@ namespace DDCPlugIn
                     // new value even when the source is null.
                     if (UpdateValue(value))
                     {
-                        SendVcpComand(value);
+                        SendVcpCommand(value);
                         bRet = true;
                     }
 
@@ -384,7 +384,7 @@ namespace DDCPlugIn
             try
             {
                 int i = 0;
-                string label = (string)ValueToLabel(m_Value);
+                string label = ValueToLabel(m_Value);
                 foreach (var item in m_Values)
                 {
                     if (item.Equals(label))
@@ -487,7 +487,7 @@ namespace DDCPlugIn
             string label = "";
             try
             {
-                label = (string)ValueToLabel(m_Value);
+                label = ValueToLabel(m_Value);
             }
             catch (Exception ex)
             {

@@ -259,14 +259,14 @@ namespace DDCPlugIn
                     {
                         if (m_vcpsource != null)
                         {
-                            m_vcpsource.PropertyChanged -= new PropertyChangedEventHandler(VcpChangedEventHandler);
+                            m_vcpsource.PropertyChanged -= VcpChangedEventHandler;
                         }
 
                         m_vcpsource = value;
 
                         if (m_vcpsource != null)
                         {
-                            m_vcpsource.PropertyChanged += new PropertyChangedEventHandler(VcpChangedEventHandler);
+                            m_vcpsource.PropertyChanged += VcpChangedEventHandler;
                         }
                         // The label copy is rebuilt and a full change is raised after every swap,
                         // including a swap to null, which leaves the list empty.
