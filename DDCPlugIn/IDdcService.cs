@@ -1,10 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.Remoting;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Tcp;
-using System.Security;
-using System.Security.Policy;
-using System.Security.Principal;
 
 
 namespace DDCPlugIn

@@ -1,8 +1,4 @@
-using DDCPlugIn;
 using System.Runtime.InteropServices;
-using System.Timers;
-using System.Windows.Forms;
-using System.ServiceProcess;
 
 namespace DDCPlugIn
 {

@@ -1,9 +1,5 @@
 using System.Runtime.InteropServices;
 
-using Microsoft.Win32;
-
-using DTuneInterface;
-
 namespace melbeRel
 {
     /// <summary>
