@@ -79,15 +79,15 @@ namespace UI.ViewModel
                     {
                         if(i == 6500)
                         {
-                            _colortemp.Value = 5;
+                            _colortemp.Value = (int)ColorTemp.K_6500;
                         }
                         else if (i == 9300)
                         {
-                            _colortemp.Value = 8;
+                            _colortemp.Value = (int)ColorTemp.K_9300;
                         }
                         else if (i == 1)
                         {
-                            _colortemp.Value = 1;
+                            _colortemp.Value = (int)ColorTemp.RGB;
                         }
                     }
                     else if(_colortemp.Value is ColorTemp)
@@ -212,15 +212,15 @@ namespace UI.ViewModel
             if (val is int)
             {
                 intval = (int)val;
-                if (intval == 5)//5
+                if (intval == (int)ColorTemp.K_6500)
                 {
                     intval = 6500;
                 }
-                else if (intval == 8)//8
+                else if (intval == (int)ColorTemp.K_9300)
                 {
                     intval = 9300;
                 }
-                else if (intval == 1)//1
+                else if (intval == (int)ColorTemp.RGB)
                 {
                     intval = 1;
                 }
